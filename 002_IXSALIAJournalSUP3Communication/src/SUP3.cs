@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using IXSALIA.Library.USB.HID.ConnectionState;
 using IXSALIA.Journal.SUP3Communication.Protocol;
-using IXSALIA.Library.USB.HID.Data;
 using System.Threading;
 using IXSALIA.Journal.SUP3Communication.Protocol.rds;
 using IXSALIA.Journal.SUP3Communication.Protocol.preEmphasis;
@@ -99,10 +98,10 @@ namespace IXSALIA.Journal.SUP3Communication
                 // 0x00,0x01 give major 1 and bytes 0x00,0x02 give minor 2.
                 int major = (arr[0] << 8) + arr[1];
                 int minor = (arr[2] << 8) + arr[3];
-                // Build adds byte 4 as is, byte 5 shifted by 16 and byte 6 by 8, then byte 7. For
-                // example, bytes 3,0,1,4 give 3 + 0 + 256 + 4 = 263, so the version reads
-                // "1.2.263".
-                int build = arr[4] + (arr[5] << 16) + (arr[6] << 8) + arr[7];
+                // Build comes from four bytes, high byte first: byte 4 shifted by 24, byte 5 by 16
+                // and byte 6 by 8, then byte 7. For example, bytes 0,0,1,7 give 256 + 7 = 263, so
+                // the version reads "1.2.263".
+                int build = (arr[4] << 24) + (arr[5] << 16) + (arr[6] << 8) + arr[7];
 
                 return "" + major + "." + minor + "." + build;
             }
