@@ -40,7 +40,7 @@ namespace IXSALIA.Journal.Tests
             return port;
         }
 
-        public static Process StartDotnet(string assembly, string arguments)
+        public static Process StartDotnet(string assembly, string arguments, int? port = null)
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
                 Path.Combine(AppContext.BaseDirectory, assembly) + " " + arguments)
@@ -49,6 +49,7 @@ namespace IXSALIA.Journal.Tests
                 RedirectStandardError = true,
                 RedirectStandardInput = true,
             };
+            if (port.HasValue) start.Environment["HID_DEVICE_PORT"] = port.ToString();
             return Process.Start(start);
         }
 

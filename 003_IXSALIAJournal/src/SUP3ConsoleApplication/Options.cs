@@ -9,10 +9,9 @@ namespace IXSALIA.Journal.SUP3ConsoleApplication
         public bool Debug { get; set; }
 
         /// <summary>
-        /// The parser fills this only when parsing fails, which is what IsValid relies on.
+        /// The parser's result is kept only when parsing fails, which is what IsValid relies on.
         /// </summary>
-        [ParserState]
-        public IParserState LastParserState { get; set; }
+        public NotParsed<Options> LastParserState { get; set; }
 
         [Option("rdstext", Required = false, HelpText = "Sets the RDS-Text. 64 Characters are supported.")]
         public string RdsText { get; set; }
@@ -94,7 +93,8 @@ namespace IXSALIA.Journal.SUP3ConsoleApplication
         public string GetUsage()
         {
             System.Console.WriteLine(ShouldShowHelp);
-            return HelpText.AutoBuild(this, (HelpText current) => HelpText.DefaultParsingErrorsHandler(this, current));
+            var result = this.LastParserState ?? new Parser().ParseArguments<Options>(new string[0]);
+            return HelpText.AutoBuild(result, (HelpText current) => HelpText.DefaultParsingErrorsHandler(result, current), example => example);
         }
 
         public bool IsHelpNeeded()

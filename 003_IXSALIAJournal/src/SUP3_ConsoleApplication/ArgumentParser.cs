@@ -16,7 +16,7 @@ namespace IXSALIA.Journal.SUP3_ConsoleApplication
             {
                 var parser = new Parser(settings => { });
 
-                parser.ParseArguments(args, options);
+                options.LastParserState = parser.ParseArguments(() => options, args) as NotParsed<Options>;
             }
 
             return options;
