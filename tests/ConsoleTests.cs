@@ -31,9 +31,8 @@ namespace IXSALIA.Journal.Tests
         public void OptionsReachTheDeviceEachOnlyWhenGiven()
         {
             Run("--rdstext", "Hello from the SUP3 console", "--ps1", "RADIO", "--ps2", "NEWS", "--pty", "10", "--ta", "true", "--tp", "false");
-            using (var device = new SUP3())
+            using (var device = StandIn.Connected())
             {
-                device.Connect();
                 Assert.Equal("Hello from the SUP3 console", device.GetRdsText());
                 Assert.Equal("RADIO\0\0\0", device.GetRdsPs1());
                 Assert.Equal("NEWS\0\0\0\0", device.GetRdsPs2());

@@ -21,13 +21,6 @@ namespace IXSALIA.Journal.Tests
             this.standIn = standIn;
         }
 
-        private static SUP3 Connected()
-        {
-            var device = new SUP3();
-            device.Connect();
-            return device;
-        }
-
         [Fact]
         public void ConnectionIsFoundByTheWatcherAndEndsWithDisconnect()
         {
@@ -79,7 +72,7 @@ namespace IXSALIA.Journal.Tests
         [MemberData(nameof(RoundTrips))]
         public void SettingIsHeldByTheDevice(string job, Func<ISUP3, DeviceAnswer> set, Func<ISUP3, object> get, object expected)
         {
-            using (var device = Connected())
+            using (var device = StandIn.Connected())
             {
                 Assert.Equal(AnswerCode.Ok, set(device).AnswerCode);
                 Assert.True(expected.Equals(get(device)), job);
@@ -89,7 +82,7 @@ namespace IXSALIA.Journal.Tests
         [Fact]
         public void RdsTextIsSplitAt32AndCutAt64()
         {
-            using (var device = Connected())
+            using (var device = StandIn.Connected())
             {
                 string forty = "Forty characters of RDS text for the SUP";
                 int from = this.standIn.LogLength;
@@ -110,7 +103,7 @@ namespace IXSALIA.Journal.Tests
         [Fact]
         public void PsNamesAreSetTogetherOrOneKeepingTheOther()
         {
-            using (var device = Connected())
+            using (var device = StandIn.Connected())
             {
                 Assert.Equal(AnswerCode.Ok, device.SetRdsPs("LONGNAME1", "NEWS").AnswerCode);
                 byte[] raw = device.GetRdsPs().Parameter;
@@ -131,7 +124,7 @@ namespace IXSALIA.Journal.Tests
         [Fact]
         public void SaveRdsIsAnsweredOk()
         {
-            using (var device = Connected())
+            using (var device = StandIn.Connected())
             {
                 int from = this.standIn.LogLength;
                 Assert.Equal(AnswerCode.Ok, device.SaveRds().AnswerCode);
@@ -142,7 +135,7 @@ namespace IXSALIA.Journal.Tests
         [Fact]
         public void VersionsAreDecoded()
         {
-            using (var device = Connected())
+            using (var device = StandIn.Connected())
             {
                 Assert.Equal("2.3.20161024", device.GetFirmwareVersion());
                 Assert.Equal("B20", device.GetChipVersion());
@@ -152,7 +145,7 @@ namespace IXSALIA.Journal.Tests
         [Fact]
         public void FactoryResetRestoresDefaultsAndClosesTheLink()
         {
-            using (var device = Connected())
+            using (var device = StandIn.Connected())
             {
                 device.SetFrequency(9000);
                 device.DoFactoryReset();
@@ -165,7 +158,7 @@ namespace IXSALIA.Journal.Tests
         [Fact]
         public void BootloaderTakesFirmwareChunksAndRestarts()
         {
-            using (var device = Connected())
+            using (var device = StandIn.Connected())
             {
                 Assert.False(device.InBootLoaderStatus());
                 Assert.Equal(AnswerCode.Ok, device.StartBootloader().AnswerCode);

@@ -53,6 +53,13 @@ namespace IXSALIA.Journal.Tests
             return Process.Start(start);
         }
 
+        public static SUP3 Connected()
+        {
+            var device = new SUP3();
+            device.Connect();
+            return device;
+        }
+
         /// <summary>
         /// A device whose port has nobody listening.
         /// </summary>

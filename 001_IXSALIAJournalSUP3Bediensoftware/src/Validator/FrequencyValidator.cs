@@ -21,10 +21,10 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Validator
             {
                 return new ValidationResult(false, "Illegal characters or false fomat");
             }
-            // Scaled by 100, 8750 to 10800 means 87,00 to 108,00 inclusive.
+            // Scaled by 100, 8750 to 10800 means 87,50 to 108,00 inclusive.
             if ((output < 8750) || (output > 10800))
             {
-                return new ValidationResult(false, "Enter Range: " + 87 + ",00 - " + 108 + ",00");
+                return new ValidationResult(false, "Enter Range: " + 87 + ",50 - " + 108 + ",00");
             }
             else
             {

@@ -585,17 +585,17 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
                 {
                     this.sup.SetMute(AudioMute.Off);
                 }
-                else if (this.selectedAudioMute.Equals(AudioMute.RfPower))
+                else if (this.selectedAudioMute.Equals(AudioMute.Left))
                 {
-                    this.sup.SetMute(AudioMute.RfPower);
+                    this.sup.SetMute(AudioMute.Left);
                 }
-                else if (this.selectedAudioMute.Equals(AudioMute.Audio))
+                else if (this.selectedAudioMute.Equals(AudioMute.Right))
                 {
-                    this.sup.SetMute(AudioMute.Audio);
+                    this.sup.SetMute(AudioMute.Right);
                 }
-                else if (this.selectedAudioMute.Equals(AudioMute.RfAudioPower))
+                else if (this.selectedAudioMute.Equals(AudioMute.Both))
                 {
-                    this.sup.SetMute(AudioMute.RfAudioPower);
+                    this.sup.SetMute(AudioMute.Both);
                 }
             }
         }
@@ -662,25 +662,25 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
                 this.selectedInputAudioMode = value;
                 this.NotifyPropertyChanged("SelectedInputAudioMode");
                 // Only these five modes are forwarded. Other values are stored and notified only.
-                if (this.selectedInputAudioMode.Equals(InputAudioMode.Mono))
+                if (this.selectedInputAudioMode.Equals(InputAudioMode.AudioAnalog))
                 {
-                    this.sup.SetInputMode(InputAudioMode.Mono);
+                    this.sup.SetInputMode(InputAudioMode.AudioAnalog);
                 }
-                else if (this.selectedInputAudioMode.Equals(InputAudioMode.Hardware))
+                else if (this.selectedInputAudioMode.Equals(InputAudioMode.AudioDigital))
                 {
-                    this.sup.SetInputMode(InputAudioMode.Hardware);
+                    this.sup.SetInputMode(InputAudioMode.AudioDigital);
                 }
-                else if (this.selectedInputAudioMode.Equals(InputAudioMode.E4H))
+                else if (this.selectedInputAudioMode.Equals(InputAudioMode.Hz100))
                 {
-                    this.sup.SetInputMode(InputAudioMode.E4H);
+                    this.sup.SetInputMode(InputAudioMode.Hz100);
                 }
-                else if (this.selectedInputAudioMode.Equals(InputAudioMode.Stereo))
+                else if (this.selectedInputAudioMode.Equals(InputAudioMode.Khz1))
                 {
-                    this.sup.SetInputMode(InputAudioMode.Stereo);
+                    this.sup.SetInputMode(InputAudioMode.Khz1);
                 }
-                else if (this.selectedInputAudioMode.Equals(InputAudioMode.Test))
+                else if (this.selectedInputAudioMode.Equals(InputAudioMode.Khz10))
                 {
-                    this.sup.SetInputMode(InputAudioMode.Test);
+                    this.sup.SetInputMode(InputAudioMode.Khz10);
                 }
             }
         }
