@@ -28,7 +28,7 @@ namespace IXSALIA.Journal.Tests
             {
                 var states = new List<bool>();
                 device.ConnectionStateChanged += (sender, e) => { lock (states) states.Add(e.IsConnected); };
-                SpinWait.SpinUntil(device.IsConnected, 5000);
+                SpinWait.SpinUntil(() => { lock (states) return states.Count > 0; }, 5000);
                 Assert.True(device.IsConnected());
                 device.Disconnect();
                 Assert.False(device.IsConnected());

@@ -77,6 +77,7 @@ namespace IXSALIA.Library.USB.HID
 		/// </summary>
 		public void Connect()
 		{
+			bool changed;
 			lock (this.sync)
 			{
 				this.watching = true;
@@ -84,20 +85,23 @@ namespace IXSALIA.Library.USB.HID
 				{
 					this.Open();
 				}
+				changed = this.StateChanged();
 			}
 			this.watcher.Change(WatchPeriod, WatchPeriod);
-			this.ReportState();
+			this.Raise(changed, true);
 		}
 
 		public void Disconnect()
 		{
+			bool changed;
 			lock (this.sync)
 			{
 				this.watching = false;
 				this.watcher.Change(Timeout.Infinite, Timeout.Infinite);
 				this.Close();
+				changed = this.StateChanged();
 			}
-			this.ReportState();
+			this.Raise(changed, false);
 		}
 
 		/// <summary>
@@ -180,6 +184,7 @@ namespace IXSALIA.Library.USB.HID
 			{
 				return;
 			}
+			bool changed = false, connected = false;
 			try
 			{
 				if (!this.watching)
@@ -201,27 +206,30 @@ namespace IXSALIA.Library.USB.HID
 					{
 					}
 				}
+				changed = this.StateChanged();
+				connected = this.reportedConnected;
 			}
 			finally
 			{
 				Monitor.Exit(this.sync);
 			}
-			this.ReportState();
+			this.Raise(changed, connected);
 		}
 
-		private void ReportState()
+		/// <summary>
+		/// Called under the lock, so that each change is told once and none is missed.
+		/// </summary>
+		private bool StateChanged()
 		{
-			bool connected = this.IsConnected;
-			lock (this.watcher)
-			{
-				if (connected == this.reportedConnected)
-				{
-					return;
-				}
-				this.reportedConnected = connected;
-			}
+			bool changed = this.IsConnected != this.reportedConnected;
+			this.reportedConnected = this.IsConnected;
+			return changed;
+		}
+
+		private void Raise(bool changed, bool connected)
+		{
 			HidDeviceConnectionStateEventHandler handler = this.ConnectionStateChanged;
-			if (handler != null)
+			if (changed && handler != null)
 			{
 				handler(this, new HidDeviceConnectionStateEventArgs(connected));
 			}
