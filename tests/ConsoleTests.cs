@@ -1,5 +1,4 @@
 using IXSALIA.Journal.SUP3_ConsoleApplication;
-using IXSALIA.Journal.SUP3Communication;
 using IXSALIA.Journal.SUP3Communication.Protocol;
 using IXSALIA.Journal.SUP3Communication.Protocol.rds;
 using IXSALIA.Journal.SUP3ConsoleApplication;
