@@ -242,10 +242,12 @@ namespace IXSALIA.Journal.Tests
         private static Exception RunUpdate(ISUP3 device, out FirmwareUpdateWorker worker)
         {
             var done = new ManualResetEventSlim();
-            worker = new FirmwareUpdateWorker(device, FirmwareFile());
+            string file = FirmwareFile();
+            worker = new FirmwareUpdateWorker(device, file);
             worker.RunWorkerCompleted += (sender, e) => done.Set();
             worker.RunWorkerAsync();
             Assert.True(done.Wait(60000), "the firmware update did not end");
+            File.Delete(file);
             return worker.ExceptionDuringExecution;
         }
 
