@@ -92,8 +92,8 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
                 try
                 {
                     // The bootloader state is read first. In the bootloader no settings are read.
-                    // Any exception while reading is swallowed, so a failing read leaves
-                    // IsConnected true with stale values.
+                    // Any exception while reading clears IsConnected, so the view does not show
+                    // stale values as those of a connected device.
                     this.InBootLoader = sup.InBootLoaderStatus();                    
                     if (!this.inBootLoader)
                     {
@@ -102,6 +102,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
                 }
                 catch
                 {
+                    this.IsConnected = false;
                 }
             }
             else
