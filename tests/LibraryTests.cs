@@ -192,6 +192,9 @@ namespace IXSALIA.Journal.Tests
 
             command.SetRdsPs("AB", "CD");
             Assert.Equal(new byte[] { 0xFB, 0x11, 0x1B, 0x41, 0x42, 0, 0, 0, 0, 0, 0, 0x43, 0x44, 0, 0, 0, 0, 0, 0 }, command.GetCommand());
+            command.SetRdsPs("ABCDEFGHI", "NEWSDESK1");
+            Assert.Equal(19, command.GetCommand().Length);
+            Assert.Equal("ABCDEFGHNEWSDESK", System.Text.Encoding.ASCII.GetString(command.GetCommand(), 3, 16));
         }
 
         [Fact]

@@ -192,8 +192,7 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		/// <summary>
 		/// Builds a fixed 16-byte parameter: first name in bytes 0-7, second in bytes 8-15,
-		/// zero-padded. A name longer than 8 characters makes Array.Copy throw or overlap the
-		/// second field.
+		/// zero-padded. A name longer than 8 characters is cut to its first 8.
 		/// </summary>
 		public void SetRdsPs(string ps1Name, string ps2Name)
 		{
@@ -202,8 +201,8 @@ namespace IXSALIA.Journal.SUP3Communication
 			byte[] ps2 = new byte[8];
 			ps2 = Encoding.ASCII.GetBytes(ps2Name);
 			byte[] parameter = new byte[16];
-			Array.Copy(ps1, parameter, ps1.Length);
-			Array.Copy(ps2, 0, parameter, 8, ps2.Length);
+			Array.Copy(ps1, parameter, Math.Min(ps1.Length, 8));
+			Array.Copy(ps2, 0, parameter, 8, Math.Min(ps2.Length, 8));
 			command = commandBuilder.Build(Opcode.SetRdsPs, parameter);
 		}
 		
