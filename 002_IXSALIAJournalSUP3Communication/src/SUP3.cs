@@ -485,10 +485,10 @@ namespace IXSALIA.Journal.SUP3Communication
                     }
                 }
 
-                // The result is Ok when at least one of the two parts did not fail with
-                // WrongError. Only when both writes failed is WrongError returned. The result is
-                // also stored in the deviceAnswer field.
-                if (wert.AnswerCode != AnswerCode.WrongError || wert2.AnswerCode != AnswerCode.WrongError)
+                // The result is Ok only when neither of the two parts failed with WrongError.
+                // When either write failed WrongError is returned. The result is also stored in
+                // the deviceAnswer field.
+                if (wert.AnswerCode != AnswerCode.WrongError && wert2.AnswerCode != AnswerCode.WrongError)
                 {
                     return this.deviceAnswer = new DeviceAnswer(AnswerCode.Ok);
                 }
