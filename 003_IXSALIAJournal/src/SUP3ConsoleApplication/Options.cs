@@ -46,9 +46,9 @@ namespace IXSALIA.Journal.SUP3ConsoleApplication
             {
                 bool taValue;
 
-                // When parsing fails taValue stays false, so any text other than true or false
-                // sets TA off rather than leaving it unset.
-                bool.TryParse(value, out taValue);
+                // Any text other than true or false throws, which the parser reports as an error,
+                // so the help is shown and nothing is sent.
+                taValue = bool.Parse(value);
 
                 Ta = taValue;
             }
@@ -72,8 +72,8 @@ namespace IXSALIA.Journal.SUP3ConsoleApplication
             {
                 bool tpValue;
 
-                // As with TA, unparsable text turns TP off.
-                bool.TryParse(value, out tpValue);
+                // As with TA, unparsable text is a parse error.
+                tpValue = bool.Parse(value);
 
                 Tp = tpValue;
             }

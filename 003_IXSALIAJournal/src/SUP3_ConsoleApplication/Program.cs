@@ -7,7 +7,7 @@ namespace IXSALIA.Journal.SUP3_ConsoleApplication
     internal class Program
     {
         /// <summary>
-        /// Help and communication failures both end with exit code 0.
+        /// Help ends with exit code 0, a communication failure with exit code 1.
         /// </summary>
         private static void Main(string[] args)
         {
@@ -32,6 +32,7 @@ namespace IXSALIA.Journal.SUP3_ConsoleApplication
             catch
             {
                 Console.Error.WriteLine("The communication with the device was not successful!");
+                Environment.ExitCode = 1;
             }
 
             // The wait for a key press runs whether or not sending succeeded.
