@@ -279,7 +279,7 @@ namespace IXSALIA.Journal.Tests
         [Fact]
         public void EveryBindingOfTheViewsNamesAViewModelMember()
         {
-            string folder = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "001_IXSALIAJournalSUP3Bediensoftware", "src");
+            string folder = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "IXSALIA.Journal.SUP3_Bediensoftware");
             foreach (string view in new[] { "MainWindow.xaml", "ProgressBar.xaml" })
             {
                 string xaml = File.ReadAllText(Path.Combine(folder, view));
