@@ -140,9 +140,8 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware
                     // send one frame for firmware (max = maxMessageSizePerFrame)
                     sup.WriteUpdateFrame(firmwareChunkWithoutMessageSize);
 
-                    // WaitBetweenFrames is 100 here, so this is a percentage, e.g. 500 of 1000
-                    // bytes sent gives 50.
-                    int currentProgress = ((chunkSentDataBytes + firmwareReadPosition)* WaitBetweenFrames / firmware.Length);
+                    // A percentage, e.g. 500 of 1000 bytes sent gives 50.
+                    int currentProgress = ((chunkSentDataBytes + firmwareReadPosition)* 100 / firmware.Length);
                     Console.WriteLine("send update frame: " + GetHexString(firmwareChunkWithoutMessageSize));
                     this.updater.ReportProgress(currentProgress);
 
@@ -183,7 +182,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware
             } // back on loop or leave it
             System.Threading.Thread.Sleep(WaitForStartingBootloaderInMs); // waits 5 seconds
             // Reports 100 percent only after all chunks were acknowledged and the final 5 s wait.
-            this.updater.ReportProgress(WaitBetweenFrames);
+            this.updater.ReportProgress(100);
 
         }
 
