@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using IXSALIA.Journal.SUP3Communication.Protocol;
+using IXSALIA.Journal.SUP3Communication.Protocol.frequency;
 using IXSALIA.Journal.SUP3Communication.Protocol.rds;
 using IXSALIA.Journal.SUP3Communication.Protocol.preEmphasis;
 
@@ -56,11 +57,9 @@ namespace IXSALIA.Journal.SUP3Communication
 		{
 			// Frequency is in units of 10 kHz: 10800 is 108.00 MHz, sent big-endian as 0x2A30;
 			// 8750 is 0x222E.
-			int maxFrequency = 10800;  //108.00MHz
-			int minFrequency = 8750; // 87.50MHz
 			// Out-of-range values leave the previous command unchanged, so a later send repeats
 			// the old frame.
-			if (frequency <= maxFrequency && frequency >= minFrequency)
+			if (frequency <= (int)FrequencyRange.Max && frequency >= (int)FrequencyRange.Min)
 			{
 				byte[] parameter = new byte[2];
 				parameter[0] = (byte)(frequency >> 8);
@@ -79,9 +78,7 @@ namespace IXSALIA.Journal.SUP3Communication
 		/// </summary>
 		public void SetStation1(int frequency)
 		{
-			int maxFrequency = 10800;  //108.00MHz
-			int minFrequency = 8750; // 87.50MHz
-			if (frequency <= maxFrequency && frequency >= minFrequency)
+			if (frequency <= (int)FrequencyRange.Max && frequency >= (int)FrequencyRange.Min)
 			{
 				byte[] parameter = new byte[2];
 				parameter[0] = (byte)(frequency >> 8);
@@ -97,9 +94,7 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		public void SetStation2(int frequency)
 		{
-			int maxFrequency = 10800;  //108.00MHz
-			int minFrequency = 8750; // 87.50MHz
-			if (frequency <= maxFrequency && frequency >= minFrequency)
+			if (frequency <= (int)FrequencyRange.Max && frequency >= (int)FrequencyRange.Min)
 			{
 				byte[] parameter = new byte[2];
 				parameter[0] = (byte)(frequency >> 8);
@@ -115,9 +110,7 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		public void SetStation3(int frequency)
 		{
-			int maxFrequency = 10800;  //108.00MHz
-			int minFrequency = 8750; // 87.50MHz 
-			if (frequency <= maxFrequency && frequency >= minFrequency)
+			if (frequency <= (int)FrequencyRange.Max && frequency >= (int)FrequencyRange.Min)
 			{
 				byte[] parameter = new byte[2];
 				parameter[0] = (byte)(frequency >> 8);
@@ -134,10 +127,8 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		public void SetPower(int sendLevel)
 		{
-			int maxSendLevel = 118;
-			int minSendLevel = 88;
 			// An out-of-range level is ignored silently, keeping the previous command.
-			if (sendLevel <= maxSendLevel && sendLevel >= minSendLevel)
+			if (sendLevel <= (int)SendLevel.Max && sendLevel >= (int)SendLevel.Min)
 			{
 				command = commandBuilder.Build(Opcode.SetPower, (byte)sendLevel);
 			}
@@ -164,8 +155,7 @@ namespace IXSALIA.Journal.SUP3Communication
 			// parameter is at most 32 bytes; non-ASCII characters become '?'.
 			if (text.Length <= 32)
 			{
-				byte[] parameter = new byte[text.Length];
-				parameter = Encoding.ASCII.GetBytes(text);
+				byte[] parameter = Encoding.ASCII.GetBytes(text);
 				command = commandBuilder.Build(Opcode.SetRdsText, parameter);
 			}
 		}
@@ -179,8 +169,7 @@ namespace IXSALIA.Journal.SUP3Communication
 		{
 			if (text.Length <= 32)
 			{
-				byte[] parameter = new byte[text.Length];
-				parameter = Encoding.ASCII.GetBytes(text);
+				byte[] parameter = Encoding.ASCII.GetBytes(text);
 				command = commandBuilder.Build(Opcode.SetRdsText2, parameter);
 			}
 		}
@@ -196,10 +185,8 @@ namespace IXSALIA.Journal.SUP3Communication
 		/// </summary>
 		public void SetRdsPs(string ps1Name, string ps2Name)
 		{
-			byte[] ps1 = new byte[8];
-			ps1 = Encoding.ASCII.GetBytes(ps1Name);
-			byte[] ps2 = new byte[8];
-			ps2 = Encoding.ASCII.GetBytes(ps2Name);
+			byte[] ps1 = Encoding.ASCII.GetBytes(ps1Name);
+			byte[] ps2 = Encoding.ASCII.GetBytes(ps2Name);
 			byte[] parameter = new byte[16];
 			Array.Copy(ps1, parameter, Math.Min(ps1.Length, 8));
 			Array.Copy(ps2, 0, parameter, 8, Math.Min(ps2.Length, 8));
@@ -258,10 +245,8 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		public void SetInputLevel(int value)
 		{
-			int max = 100;
-			int min = 0;
 			// Range 0..100 fits in one byte, so the cast does not truncate.
-			if (value >= min && value <= max)
+			if (value >= (int)InputLevelValue.Min && value <= (int)InputLevelValue.Max)
 			{
 				command = commandBuilder.Build(Opcode.SetInputLevel, (byte)value);
 			}
@@ -314,10 +299,8 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		public void SetAudioDeviation(int value)
 		{
-			int min = 0;
-			int max = 9000;
 			// 9000 exceeds one byte, hence the two-byte big-endian form: 9000 becomes 0x23 0x28.
-			if (value >= min && value <= max)
+			if (value >= (int)DeviationValue.Min && value <= (int)DeviationValue.Max)
 			{
 				byte[] parameter = new byte[2];
 				parameter[0] = (byte)(value >> 8);
@@ -333,9 +316,7 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		public void SetPilotDeviation(int value)
 		{
-			int min = 0;
-			int max = 9000;
-			if (value >= min && value <= max)
+			if (value >= (int)DeviationValue.Min && value <= (int)DeviationValue.Max)
 			{
 				byte[] parameter = new byte[2];
 				parameter[0] = (byte)(value >> 8);
@@ -351,9 +332,7 @@ namespace IXSALIA.Journal.SUP3Communication
 		
 		public void SetRdsDeviation(int value)
 		{
-			int min = 0;
-			int max = 9000;
-			if (value >= min && value <= max)
+			if (value >= (int)DeviationValue.Min && value <= (int)DeviationValue.Max)
 			{
 				byte[] parameter = new byte[2];
 				parameter[0] = (byte)(value >> 8);

@@ -551,7 +551,7 @@ namespace IXSALIA.Journal.SUP3Communication
                 // a short name comes back with padding characters.
                 System.Array.Copy(deviceAnswer.Parameter, ps1Array, ps1Array.Length);
                 deviceAnswer.Parameter = ps1Array;
-                deviceAnswer.Length = (byte)(ps1Array.Length + 2);
+                deviceAnswer.Length = ps1Array.Length + 2;
 
                 text = new string(Encoding.ASCII.GetChars(deviceAnswer.Parameter));
 
@@ -610,7 +610,7 @@ namespace IXSALIA.Journal.SUP3Communication
                 // here.
                 System.Array.Copy(deviceAnswer.Parameter, 8, ps2Array, 0, 8);
                 deviceAnswer.Parameter = ps2Array;
-                deviceAnswer.Length = (byte)(ps2Array.Length + 2);
+                deviceAnswer.Length = ps2Array.Length + 2;
 
                 text = new string(Encoding.ASCII.GetChars(deviceAnswer.Parameter));
 
@@ -676,8 +676,7 @@ namespace IXSALIA.Journal.SUP3Communication
                 communication.Write(command);
                 // The first byte is cast straight to the enum. A byte with no defined member still
                 // comes back as that numeric value without error.
-                RdsPtyValue helper = (RdsPtyValue)new DeviceAnswer(communication.Read()).Parameter[0];
-                return helper;
+                return (RdsPtyValue)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
@@ -704,9 +703,7 @@ namespace IXSALIA.Journal.SUP3Communication
             {
                 command.GetTp();
                 communication.Write(command);
-                ValueOnOff helper = (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
-
-                return helper;
+                return (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
@@ -733,9 +730,7 @@ namespace IXSALIA.Journal.SUP3Communication
             {
                 command.GetTa();
                 communication.Write(command);
-                ValueOnOff helper = (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
-
-                return helper;
+                return (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
@@ -779,9 +774,7 @@ namespace IXSALIA.Journal.SUP3Communication
             {
                 command.GetInputMode();
                 communication.Write(command);
-                InputAudioMode helper = (InputAudioMode)new DeviceAnswer(communication.Read()).Parameter[0];
-
-                return helper;
+                return (InputAudioMode)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
@@ -793,9 +786,7 @@ namespace IXSALIA.Journal.SUP3Communication
                 communication.Write(command);
                 deviceAnswer = new DeviceAnswer(communication.Read());
 
-                int helper = deviceAnswer.Parameter.First();
-
-                return helper;
+                return deviceAnswer.Parameter.First();
             }
         }
 
@@ -822,9 +813,7 @@ namespace IXSALIA.Journal.SUP3Communication
             {
                 command.GetPreemphasis();
                 communication.Write(command);
-                PreEmphasisValue helper = (PreEmphasisValue)new DeviceAnswer(communication.Read()).Parameter[0];
-
-                return helper;
+                return (PreEmphasisValue)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
@@ -851,9 +840,7 @@ namespace IXSALIA.Journal.SUP3Communication
             {
                 command.GetLimiterState();
                 communication.Write(command);
-                ValueOnOff helper = (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
-
-                return helper;
+                return (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
@@ -880,9 +867,7 @@ namespace IXSALIA.Journal.SUP3Communication
             {
                 command.GetRfState();
                 communication.Write(command);
-                ValueOnOff helper = (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
-
-                return helper;
+                return (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
@@ -912,8 +897,7 @@ namespace IXSALIA.Journal.SUP3Communication
                 deviceAnswer = new DeviceAnswer(communication.Read());
                 // As with the other enum getters, there is no range check; an undefined byte value
                 // is returned as is.
-                AudioMute helper = (AudioMute)deviceAnswer.Parameter[0];
-                return helper;
+                return (AudioMute)deviceAnswer.Parameter[0];
             }
         }
 
@@ -1033,9 +1017,7 @@ namespace IXSALIA.Journal.SUP3Communication
             {
                 command.GetStereo();
                 communication.Write(command);
-                ValueOnOff helper = (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
-
-                return helper;
+                return (ValueOnOff)new DeviceAnswer(communication.Read()).Parameter[0];
             }
         }
 
