@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Controls;
+using IXSALIA.Journal.SUP3Communication.Protocol;
 namespace IXSALIA.Journal.SUP3_Bediensoftware.Validator
 {
     class DeviationValidator : ValidationRule
@@ -21,7 +22,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Validator
                 return new ValidationResult(false, "Illegal characters or false fomat");
             }
             // Values are scaled by 100, so 0 to 9000 means 0,00 to 90,00 inclusive.
-            if ((output < 0) || (output > 9000))
+            if ((output < (int)DeviationValue.Min) || (output > (int)DeviationValue.Max))
             {
                 return new ValidationResult(false, "Enter Range: " + 0 + ",00 - " + 90 + ",00");
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Controls;
+using IXSALIA.Journal.SUP3Communication.Protocol.frequency;
 namespace IXSALIA.Journal.SUP3_Bediensoftware.Validator
 {
     public class FrequencyValidator : ValidationRule
@@ -22,7 +23,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Validator
                 return new ValidationResult(false, "Illegal characters or false fomat");
             }
             // Scaled by 100, 8750 to 10800 means 87,50 to 108,00 inclusive.
-            if ((output < 8750) || (output > 10800))
+            if ((output < (int)FrequencyRange.Min) || (output > (int)FrequencyRange.Max))
             {
                 return new ValidationResult(false, "Enter Range: " + 87 + ",50 - " + 108 + ",00");
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Controls;
+using IXSALIA.Journal.SUP3Communication.Protocol;
 
 namespace IXSALIA.Journal.SUP3_Bediensoftware.Validator
 {
@@ -25,7 +26,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Validator
             // parsing and left sendLevel at 0, which would otherwise fail the range test.
             if (((string)value).Length == 0)
                 return new ValidationResult(true, null);
-            else if (sendLevel < 88 || sendLevel > 118)
+            else if (sendLevel < (int)SendLevel.Min || sendLevel > (int)SendLevel.Max)
                 return new ValidationResult(false, "Enter Range: " + 88 + " - " + 118);
 
             return new ValidationResult(true, null);

@@ -10,6 +10,7 @@ using IXSALIA.Journal.SUP3_Bediensoftware;
 using IXSALIA.Journal.SUP3_Bediensoftware.Command;
 using IXSALIA.Journal.SUP3Communication;
 using IXSALIA.Journal.SUP3Communication.Protocol;
+using IXSALIA.Journal.SUP3Communication.Protocol.frequency;
 using IXSALIA.Journal.SUP3Communication.Protocol.preEmphasis;
 using IXSALIA.Journal.SUP3Communication.Protocol.rds;
 using IXSALIA.Library.USB.HID;
@@ -239,7 +240,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
             {
                 // Values outside 0..9000 are dropped silently. The field, the device and the total
                 // all stay unchanged, and no notification is raised.
-                if (value <= 9000 && value >= 0)
+                if (value <= (int)DeviationValue.Max && value >= (int)DeviationValue.Min)
                 {
                     this.audioDeviation = value;
                     this.NotifyPropertyChanged("AudioDeviation");
@@ -277,7 +278,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
             {
                 // Same 0..9000 rule as audio deviation. A rejected value is neither stored nor
                 // sent.
-                if (value <= 9000 && value >= 0)
+                if (value <= (int)DeviationValue.Max && value >= (int)DeviationValue.Min)
                 {
                     this.pilotDeviation = value;
                     this.NotifyPropertyChanged("PilotDeviation");
@@ -299,7 +300,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
             set
             {
                 // Same 0..9000 rule as the other deviations.
-                if (value <= 9000 && value >= 0)
+                if (value <= (int)DeviationValue.Max && value >= (int)DeviationValue.Min)
                 {
                     this.rdsDeviation = value;
                     this.NotifyPropertyChanged("RdsDeviation");
@@ -1113,7 +1114,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
             int next = this.frequency - 10;
             // The step is 10, clamped at 8750. For example, 8755 gives diff 5 and sets 8750. A
             // frequency below 8750 gives a negative diff, and 8750 is also sent.
-            int diff = this.frequency - 8750;
+            int diff = this.frequency - (int)FrequencyRange.Min;
             if (diff >= 10)
             {
                 this.sup.SetFrequency(next);
@@ -1131,7 +1132,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
             int next = this.frequency + 10;
             // The step is 10, clamped at 10800. For example, 10795 gives diff 5 and sets 10800.
             // Above 10800, 10800 is sent.
-            int diff = 10800 - this.frequency;
+            int diff = (int)FrequencyRange.Max - this.frequency;
 
             if (diff >= 10)
             {
@@ -1190,7 +1191,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
         {
             int next = this.audioDeviation + 10;
             // The step is 10, clamped at 9000. For example, 8995 sets 9000.
-            int diff = 9000 - this.audioDeviation;
+            int diff = (int)DeviationValue.Max - this.audioDeviation;
 
             if (diff >= 10)
             {
@@ -1234,7 +1235,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
         {
             int next = this.pilotDeviation + 10;
             // The step is 10, clamped at 9000. For example, 8996 sets 9000.
-            int diff = 9000 - this.pilotDeviation;
+            int diff = (int)DeviationValue.Max - this.pilotDeviation;
 
             if (diff >= 10)
             {
@@ -1279,7 +1280,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
         {
             int next = this.rdsDeviation + 10;
             // The step is 10, clamped at 9000.
-            int diff = 9000 - this.rdsDeviation;
+            int diff = (int)DeviationValue.Max - this.rdsDeviation;
 
             if (diff >= 10)
             {
@@ -1388,7 +1389,7 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
                 // The update starts only once the progress dialog has rendered. ShowDialog below
                 // blocks, so the worker must be wired up and started from this callback.
                 progressDialog.ContentRendered += new EventHandler(
-                    delegate(object senderFoo, EventArgs eFoo)
+                    delegate(object renderedSender, EventArgs renderedArgs)
                     {
                         updater.ProgressChanged += new ProgressChangedEventHandler(
                             delegate(object sender, ProgressChangedEventArgs e)
@@ -1456,9 +1457,9 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware.Viewmodel
         {
             // The defaults total 200 + 675 + 6825 = 7700, exactly at the limit and not over it.
             // Each setter sends its value and recomputes the total.
-            this.RdsDeviation = 200;
-            this.PilotDeviation = 675;
-            this.AudioDeviation = 6825;
+            this.RdsDeviation = (int)DefaultDeviation.Rds;
+            this.PilotDeviation = (int)DefaultDeviation.Pilot;
+            this.AudioDeviation = (int)DefaultDeviation.Audio;
         }
 
         internal void UpdateValues()
