@@ -44,13 +44,9 @@ namespace IXSALIA.Journal.SUP3ConsoleApplication
 
             set
             {
-                bool taValue;
-
                 // Any text other than true or false throws, which the parser reports as an error,
                 // so the help is shown and nothing is sent.
-                taValue = bool.Parse(value);
-
-                Ta = taValue;
+                Ta = bool.Parse(value);
             }
         }
 
@@ -70,12 +66,8 @@ namespace IXSALIA.Journal.SUP3ConsoleApplication
 
             set
             {
-                bool tpValue;
-
                 // As with TA, unparsable text is a parse error.
-                tpValue = bool.Parse(value);
-
-                Tp = tpValue;
+                Tp = bool.Parse(value);
             }
         }
 
