@@ -63,19 +63,19 @@ namespace IXSALIA.Journal.Tests
             yield return Row("RDS deviation", d => d.SetRdsDeviation(0), d => d.GetRdsDeviation(), 0);
         }
 
-        private static object[] Row(string job, Func<ISUP3, DeviceAnswer> set, Func<ISUP3, object> get, object expected)
+        private static object[] Row(string setting, Func<ISUP3, DeviceAnswer> set, Func<ISUP3, object> get, object expected)
         {
-            return new object[] { job, set, get, expected };
+            return new object[] { setting, set, get, expected };
         }
 
         [Theory]
         [MemberData(nameof(RoundTrips))]
-        public void SettingIsHeldByTheDevice(string job, Func<ISUP3, DeviceAnswer> set, Func<ISUP3, object> get, object expected)
+        public void SettingIsHeldByTheDevice(string setting, Func<ISUP3, DeviceAnswer> set, Func<ISUP3, object> get, object expected)
         {
             using (var device = StandIn.Connected())
             {
                 Assert.Equal(AnswerCode.Ok, set(device).AnswerCode);
-                Assert.True(expected.Equals(get(device)), job);
+                Assert.True(expected.Equals(get(device)), setting);
             }
         }
 
