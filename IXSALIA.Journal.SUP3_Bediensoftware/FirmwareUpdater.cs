@@ -99,10 +99,10 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware
             int numberWrittenBytes = 0;
             for (int firmwareReadPosition = 0; firmwareReadPosition < firmware.Length; )
             {
-                byte leastSignificantByte = firmware[firmwareReadPosition];
+                byte mostSignificantByte = firmware[firmwareReadPosition];
                 // Reading firmwareReadPosition + 1 needs at least two bytes left; a file that ends
                 // mid-header throws IndexOutOfRangeException.
-                byte mostSignificantByte = firmware[firmwareReadPosition + 1];
+                byte leastSignificantByte = firmware[firmwareReadPosition + 1];
                 // Within the last 2068 bytes of the image, each chunk waits an extra 1250 ms
                 // before it is sent.
                 if (firmware.Length - firmwareReadPosition < 2068)
@@ -110,10 +110,10 @@ namespace IXSALIA.Journal.SUP3_Bediensoftware
                     // Each chunk starts with a two byte length, high byte first, and the +2 counts
                     // those header bytes, e.g. 0x01 0x00 gives 256 + 2 = 258 bytes sent for this
                     // chunk.
-                    firmwareFrameLength = (leastSignificantByte << 8 | mostSignificantByte) + 2;
+                    firmwareFrameLength = (mostSignificantByte << 8 | leastSignificantByte) + 2;
                     System.Threading.Thread.Sleep(1250);
                 }
-                firmwareFrameLength = (leastSignificantByte << 8 | mostSignificantByte) + 2;
+                firmwareFrameLength = (mostSignificantByte << 8 | leastSignificantByte) + 2;
 
                 // send pack from firmware file and check response
                 int chunkSentDataBytes = 0;
